@@ -1,0 +1,33 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Lorvinix.SermonWriterApi.Client.Sync.Dtos
+{
+	[SuppressMessage("Microsoft.Design", "CA1034:NestedTypesShouldNotBeVisible", Justification = "Code is generated.")]
+	[SuppressMessage("Sonar", "S2385:Subclasses should not expose members with the same name", Justification = "Code is generated.")]
+	[SuppressMessage("Microsoft.Maintainability", "CA1506:Avoid excessive class coupling", Justification = "Code is generated.")]
+	[SuppressMessage("Microsoft.Performance", "CA1812:AvoidUninstantiatedInternalClasses", Justification = "Code is generated.")]
+	[SuppressMessage("Usage", "CA2227:CollectionPropertiesShouldBeReadOnly", Justification = "Code is generated.")]
+	public sealed class SyncItemDto
+	{
+		public string Id { get; set; }
+
+		[JsonProperty("del")]
+		public bool IsDeleted { get; set; }
+
+		public long? Version { get; set; }
+
+		public int? Epoch { get; set; }
+
+		[JsonProperty("mod")]
+		public DateTimeOffset ModifiedDate { get; set; }
+
+		public DocumentHeadingDto Heading { get; set; }
+
+		public BlockDto Block { get; set; }
+
+		public JObject Extra { get; set; }
+	}
+}

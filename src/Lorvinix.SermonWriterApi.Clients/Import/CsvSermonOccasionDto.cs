@@ -1,0 +1,9 @@
+namespace Lorvinix.SermonWriterApi.Client.Import
+{
+    public class CsvSermonOccasionDto
+    {
+        public string OccasionDate { get; set; }
+        public string OccasionVenue { get; set; }
+        public string OccasionService { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lorvinix.SermonWriterApi.Client.Sync.Dtos
+{
+	public sealed class CreateDocumentHeadingDto
+	{
+		public string ExternalId { get; set; }
+	}
+}
