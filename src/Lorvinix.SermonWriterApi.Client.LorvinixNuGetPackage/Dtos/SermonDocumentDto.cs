@@ -3,11 +3,16 @@ using System.Diagnostics.CodeAnalysis;
 using Libronix.DataTypes.Bible;
 using Libronix.Utility;
 using Libronix.Utility.Json.Converters;
-using Lorvinix.Sync.Common;
 using Newtonsoft.Json;
 
 namespace Lorvinix.SermonWriterApi.Client.Dtos
 {
+    public sealed class SermonDocumentDto
+    {
+        public string Title { get; set; }
+        public SermonContentDto Content { get; set; }
+    }
+
     public sealed class MatchedSermonDocumentDto
     {
         public string ExternalId { get; set; }

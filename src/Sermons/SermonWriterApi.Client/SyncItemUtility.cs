@@ -48,7 +48,7 @@ namespace Lorvinix.SermonWriterApi.Client
 		/// <param name="syncItem">The sync item to convert. May be <see langword="null"/>.</param>
 		/// <param name="apiVersion">The Sermon Writer API version.</param>
 		/// <returns>A <see cref="SyncItemDto"/> representing the sync item for upload.</returns>
-		public static SyncItemDto MapForUpload(SyncItem syncItem, int apiVersion)
+		public static SyncItemDto MapForUpload(this SyncItem syncItem, int apiVersion)
 		{
 			if(!(syncItem is null))
 				return Map(syncItem, apiVersion, isUpload: true);
@@ -62,7 +62,7 @@ namespace Lorvinix.SermonWriterApi.Client
 		/// <param name="syncItem">The sync item to convert. May be <see langword="null"/>.</param>
 		/// <param name="apiVersion">The Sermon Writer API version.</param>
 		/// <returns>A <see cref="SyncItemDto"/> representing the sync item for download.</returns>
-		public static SyncItemDto MapForDownload(SyncItem syncItem, int apiVersion)
+		public static SyncItemDto MapForDownload(this SyncItem syncItem, int apiVersion)
 		{
 			if(!(syncItem is null))
 				return Map(syncItem, apiVersion, isUpload: false);
@@ -95,7 +95,7 @@ namespace Lorvinix.SermonWriterApi.Client
 		/// <returns>A <see cref="SyncItem"/> representing the sync item for upload.</returns>
 		/// <exception cref="ArgumentException"><paramref name="syncItem"/> is not a valid sync item
 		/// ready for upload.</exception>
-		public static SermonWriterSyncItem MapForUpload(SyncItemDto syncItem, int apiVersion)
+		public static SermonWriterSyncItem MapForUpload(this SyncItemDto syncItem, int apiVersion)
 		{
 			if(syncItem is null)
 				return null;
@@ -119,7 +119,7 @@ namespace Lorvinix.SermonWriterApi.Client
 		/// <param name="syncItem">The sync item to convert. May be <see langword="null"/>.</param>
 		/// <param name="apiVersion">The Sermon Writer API version.</param>
 		/// <returns>A <see cref="SyncItem"/> representing the sync item for download.</returns>
-		public static SyncItem MapForDownload(SyncItemDto syncItem, int apiVersion)
+		public static SyncItem MapForDownload(this SyncItemDto syncItem, int apiVersion)
 		{
 			if(syncItem is null)
 				return null;

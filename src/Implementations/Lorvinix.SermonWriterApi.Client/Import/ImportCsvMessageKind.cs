@@ -1,0 +1,9 @@
+namespace Lorvinix.SermonWriterApi.Client.Import
+{
+	public enum ImportCsvMessageKind
+	{
+		Error,
+		SkippedDuplicate,
+		Warning,
+	}
+}

@@ -1,0 +1,10 @@
+namespace Lorvinix.SermonWriterApi.Client.Dtos
+{
+    public enum SermonDocumentSort
+    {
+        Relevance,
+        DateDescending,
+        DateAscending,
+        Title,
+    }
+}

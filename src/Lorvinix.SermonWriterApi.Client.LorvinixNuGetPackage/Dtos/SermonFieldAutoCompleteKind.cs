@@ -1,0 +1,11 @@
+namespace Lorvinix.SermonWriterApi.Client.Dtos
+{
+    public enum SermonFieldAutoCompleteKind
+    {
+        Author,
+        Series,
+        Topic,
+        Venue,
+        Service,
+    }
+}

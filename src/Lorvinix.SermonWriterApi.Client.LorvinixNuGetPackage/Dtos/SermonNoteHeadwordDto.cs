@@ -1,0 +1,7 @@
+namespace Lorvinix.SermonWriterApi.Client.Dtos
+{
+    public sealed class SermonNoteHeadwordDto
+    {
+        public string Text { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lorvinix.SermonWriterApi.Client.Dtos
+{
+    public sealed class SermonPassageDto
+    {
+        public SermonReferenceDto Reference { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Lorvinix.SermonWriterApi.Client
+{
+    public enum SermonWriterExportKind
+    {
+        Unknown,
+        Proclaim,
+        Local,
+        SoundFaith,
+        SermonPresenter,
+    }
+}
