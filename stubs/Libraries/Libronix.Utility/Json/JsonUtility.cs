@@ -41,8 +41,20 @@ namespace Libronix.Utility.Json
 
 		public static JToken ToJToken(object value) => value == null ? null : JToken.FromObject(value, JsonSerializer.Create(CreateSerializerSettings()));
 
-		public static T FromJToken<T>(JToken token, JsonInputSettings settings = null) =>
-			token == null || token.Type == JTokenType.Null ? default(T) : token.ToObject<T>(JsonSerializer.Create(CreateSerializerSettings(settings ?? new JsonInputSettings())));
+		/// <summary>
+		/// Reads a null token as default(T); a token that does not fit T throws a JsonSerializationException.
+		/// </summary>
+		public static T FromJToken<T>(JToken token, JsonInputSettings settings = null)
+		{
+			try
+			{
+				return token == null || token.Type == JTokenType.Null ? default(T) : token.ToObject<T>(JsonSerializer.Create(CreateSerializerSettings(settings ?? new JsonInputSettings())));
+			}
+			catch (JsonReaderException exception)
+			{
+				throw new JsonSerializationException(exception.Message, exception);
+			}
+		}
 
 		public static T Clone<T>(this T token)
 			where T : JToken => (T) token?.DeepClone();
