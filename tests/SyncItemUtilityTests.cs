@@ -26,6 +26,7 @@ namespace Lorvinix.SermonWriterApi.Client.Tests
 		{
 			foreach(var (item, values) in new (SyncItem, int)[] { (Heading(), 41), (Block(), 53) })
 			{
+				Assert.Empty(Errors(item.MapForUpload(c_current), true)); // a heading that came down with a group id goes back up
 				Assert.Equal(values, JToken.Parse(Uploaded(item)).SelectTokens("$..*").OfType<JValue>().Count()); // none lost to a null
 				Assert.Equal(Uploaded(item), Uploaded(Resend(item.MapForUpload(c_current)).MapForUpload(c_current)));
 			}

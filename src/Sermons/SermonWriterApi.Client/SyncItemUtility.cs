@@ -363,7 +363,7 @@ namespace Lorvinix.SermonWriterApi.Client
 					Heading = new DocumentHeadingDto
 					{
 						Title = heading.Title,
-						GroupId = heading.GroupId,
+						GroupId = isUpload ? null : heading.GroupId,
 						ExternalId = isUpload ? null : heading.ExternalId?.ToLowerNoDashString(),
 						Author = MapAuthor(heading.Author),
 						Church = MapChurch(heading.Church),
