@@ -58,7 +58,7 @@ namespace Lorvinix.Sync.V3
 	/// <summary>
 	/// The id of a sync item: a document ("{docId}"), its heading ("{docId}/heading") or one of its blocks ("{docId}/blocks/{blockId}").
 	/// </summary>
-	public sealed class SyncId : IEquatable<SyncId>
+	public sealed class SyncId
 	{
 		private SyncId(SyncItemKind kind, string docId, string blockId)
 		{
@@ -103,14 +103,6 @@ namespace Lorvinix.Sync.V3
 				return DocId;
 			}
 		}
-
-		public override string ToString() => Render();
-
-		public bool Equals(SyncId other) => other != null && other.Render() == Render();
-
-		public override bool Equals(object obj) => Equals(obj as SyncId);
-
-		public override int GetHashCode() => Render().GetHashCode();
 
 		private static bool IsValidPart(string part) => part.Length != 0 && part.All(ch => char.IsAsciiLetterOrDigit(ch) || ch == '-' || ch == '_');
 	}

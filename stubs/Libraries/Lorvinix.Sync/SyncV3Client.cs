@@ -26,10 +26,7 @@ namespace Lorvinix.Sync.V3
 			m_client = client ?? throw new ArgumentNullException(nameof(client));
 			m_syncUploadDelay = syncUploadDelay;
 			m_userEventManager = userEventManager;
-			Log = LogManager.GetLogger(GetType().Name);
 		}
-
-		public string ShortName => ShortNameCore;
 
 		/// <summary>
 		/// One sync pass: creates new items, submits local changes, downloads what changed since the repository's milestone and applies the upload results.
@@ -107,7 +104,7 @@ namespace Lorvinix.Sync.V3
 
 		protected abstract string ShortNameCore { get; }
 
-		protected Logger Log { get; }
+		protected Logger Log => m_log ??= LogManager.GetLogger(ShortNameCore);
 
 		protected abstract Task<SyncStatus> CreateNewItemsAsync(SyncClientRepository repository, string serverId, string clientId, IWorkState workState);
 
@@ -166,5 +163,6 @@ namespace Lorvinix.Sync.V3
 		private readonly DocumentClient m_client;
 		private readonly TimeSpan? m_syncUploadDelay;
 		private readonly IUserEventManager m_userEventManager;
+		private Logger m_log;
 	}
 }

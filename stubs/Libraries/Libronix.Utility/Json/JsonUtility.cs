@@ -21,18 +21,6 @@ namespace Libronix.Utility.Json
 
 	public static class JsonUtility
 	{
-		public static JsonSerializerSettings CreateSerializerSettings(JsonInputSettings inputSettings = null, JsonOutputSettings outputSettings = null)
-		{
-			return new JsonSerializerSettings
-			{
-				ContractResolver = s_contractResolver,
-				NullValueHandling = NullValueHandling.Ignore,
-				DateParseHandling = DateParseHandling.None,
-				MissingMemberHandling = inputSettings != null && !inputSettings.IgnoresExtraProperties ? MissingMemberHandling.Error : MissingMemberHandling.Ignore,
-				Formatting = outputSettings != null && outputSettings.IsIndented ? Formatting.Indented : Formatting.None,
-			};
-		}
-
 		public static string ToJson(object value, JsonOutputSettings settings = null) => JsonConvert.SerializeObject(value, CreateSerializerSettings(null, settings));
 
 		public static T FromJson<T>(string json, JsonInputSettings settings = null) => JsonConvert.DeserializeObject<T>(json, CreateSerializerSettings(settings));
@@ -58,6 +46,18 @@ namespace Libronix.Utility.Json
 
 		public static T Clone<T>(this T token)
 			where T : JToken => (T) token?.DeepClone();
+
+		private static JsonSerializerSettings CreateSerializerSettings(JsonInputSettings inputSettings = null, JsonOutputSettings outputSettings = null)
+		{
+			return new JsonSerializerSettings
+			{
+				ContractResolver = s_contractResolver,
+				NullValueHandling = NullValueHandling.Ignore,
+				DateParseHandling = DateParseHandling.None,
+				MissingMemberHandling = inputSettings != null && !inputSettings.IgnoresExtraProperties ? MissingMemberHandling.Error : MissingMemberHandling.Ignore,
+				Formatting = outputSettings != null && outputSettings.IsIndented ? Formatting.Indented : Formatting.None,
+			};
+		}
 
 		private static readonly IContractResolver s_contractResolver = new CamelCasePropertyNamesContractResolver();
 	}
