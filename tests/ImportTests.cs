@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
@@ -69,6 +70,45 @@ namespace Lorvinix.SermonWriterApi.Client.Tests
 			{
 				File.Delete(path);
 			}
+		}
+
+		// The package re-zipped as another zip writer would: smallest size, no deflate option flags, entries marked as text.
+		static byte[] Rezip(byte[] docx)
+		{
+			using var output = new MemoryStream();
+			using (var source = new ZipArchive(new MemoryStream(docx)))
+			using (var target = new ZipArchive(output, ZipArchiveMode.Create, true))
+			{
+				foreach (var entry in source.Entries)
+				{
+					using var from = entry.Open();
+					using var to = target.CreateEntry(entry.FullName, CompressionLevel.SmallestSize).Open();
+					from.CopyTo(to);
+				}
+			}
+			var bytes = output.ToArray();
+			var end = bytes.Length - 22;
+			while (BitConverter.ToUInt32(bytes, end) != 0x06054b50)
+				end--;
+			for (int central = BitConverter.ToInt32(bytes, end + 16), count = BitConverter.ToUInt16(bytes, end + 10); count-- > 0;
+				central += 46 + BitConverter.ToUInt16(bytes, central + 28) + BitConverter.ToUInt16(bytes, central + 30) + BitConverter.ToUInt16(bytes, central + 32))
+			{
+				bytes[BitConverter.ToInt32(bytes, central + 42) + 6] &= 0xF9;
+				bytes[central + 8] &= 0xF9;
+				bytes[central + 36] |= 1;
+			}
+			return bytes;
+		}
+
+		[Fact]
+		public void WordImportReadsAPackageZippedByAnotherToolAndLeavesItsBytes()
+		{
+			var bytes = Rezip(Docx(Para("Heading1", R("Grace")), Para(null, R("free", new Bold()))));
+			var original = bytes.ToArray();
+			var sermon = WordImporter.ImportSermon("Sunday.docx", bytes);
+			Assert.Equal("Grace", sermon.Title);
+			Assert.Equal("Grace/B|free/B", Blocks(sermon));
+			Assert.Equal(original, bytes);
 		}
 
 		[Fact]

@@ -42,7 +42,7 @@ namespace Lorvinix.SermonWriterApi.Client.Import.Word
             {
                 Title = Path.GetFileNameWithoutExtension(fileName)
             };
-            using (var doc = WordprocessingDocument.Open(docStream, true))
+            using (var doc = WordprocessingDocument.Open(docStream, false))
             {
                 var title = doc.MainDocumentPart.Document.Body.Descendants<Paragraph>().FirstOrDefault(x => x.ParagraphProperties?.ParagraphStyleId?.Val == "Title" || x.ParagraphProperties?.ParagraphStyleId?.Val == "Heading1");
                 if (title != null)
