@@ -1,7 +1,9 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Lorvinix.SermonWriterApi.Client.Sync;
+using Lorvinix.SermonWriterApi.Client.Sync.Dtos;
 using Lorvinix.Sync;
+using Lorvinix.Sync.V3.Responses;
 using Xunit;
 
 namespace Lorvinix.SermonWriterApi.Client.Tests
@@ -65,12 +67,24 @@ namespace Lorvinix.SermonWriterApi.Client.Tests
 			var repository = NewRepository();
 			repository.SetMilestone("not-a-milestone");
 			Assert.Equal(SyncStatus.Cancelled, await SyncAsync(repository));
+			// a submission that reached the wrong server is a failure, not a synced pass
+			Assert.Equal(SyncStatus.ServerFailure, new BadRequestProbe(m_server.CreateClient()).Handle(BadRequestCode.WrongServerId));
 		}
 
 		private InMemorySermonRepository NewRepository() => new InMemorySermonRepository("client-" + ++s_clientCount);
 
 		private Task<SyncStatus> SyncAsync(InMemorySermonRepository repository, WorkState workState = null) =>
 			new SermonWriterSyncClient(() => repository, m_server.CreateClient(), null, null).SyncAsync(workState ?? new WorkState());
+
+		private sealed class BadRequestProbe : SermonWriterSyncClient
+		{
+			public BadRequestProbe(SermonWriterClient client)
+				: base(() => null, client, null, null)
+			{
+			}
+
+			public SyncStatus Handle(string code) => HandleBadRequest(new BadRequestResponse { Code = code, Message = "This is another server." });
+		}
 
 		private static int s_clientCount;
 		private readonly ServerFixture m_server;

@@ -132,7 +132,7 @@ namespace Lorvinix.SermonWriterApi.Client
 
 		public Task<GetSermonFieldAutoSuggestionsResponse> GetSermonFieldAutoSuggestions(SermonFieldAutoCompleteKind field, String userInput, String language, CancellationToken cancellationToken)
 		{
-			return CreateRequest<GetSermonFieldAutoSuggestionsResponse>(String.Format("suggestions/{0}/{1}?language={2}", field, userInput, language))
+			return CreateRequest<GetSermonFieldAutoSuggestionsResponse>(String.Format("suggestions/{0}/{1}?language={2}", field, Uri.EscapeDataString(userInput), language))
 				.GetResponseAsync(cancellationToken);
 		}
 

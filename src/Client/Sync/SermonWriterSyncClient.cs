@@ -89,7 +89,7 @@ namespace Lorvinix.SermonWriterApi.Client.Sync
 		{
 			this.Log.Error(StringUtility.FormatInvariant("The client submitted a bad request. Code: {0} Message: {1}", badRequest.Code, badRequest.Message));
 			var responseCode = SermonWriterResponseCodeMapper.Map(badRequest.Code);
-			return responseCode == SermonWriterResponseCode.WrongServer ? SyncStatus.Succeeded : SyncStatus.Cancelled;
+			return responseCode == SermonWriterResponseCode.WrongServer ? SyncStatus.ServerFailure : SyncStatus.Cancelled;
 		}
 
 		private async Task<SyncStatus> AcquireSyncIdForItemAsync(int internalId, Func<Task<SermonWriterClient.CreateSyncItemResponse>> getSyncId, SermonWriterSyncClientRepository repository)

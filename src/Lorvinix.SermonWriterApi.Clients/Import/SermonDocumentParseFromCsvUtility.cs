@@ -188,7 +188,7 @@ namespace Lorvinix.SermonWriterApi.Client.Import
                 }
             }
 
-            return occasionGroups.OrderBy(x => x.Key).Select(x => x.Value).ToList();
+            return occasionGroups.OrderBy(x => x.Key.Length).ThenBy(x => x.Key).Select(x => x.Value).ToList();
         }
 
         private class OccasionColumnGroup

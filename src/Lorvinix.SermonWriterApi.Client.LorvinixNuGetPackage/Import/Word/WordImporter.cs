@@ -28,7 +28,7 @@ namespace Lorvinix.SermonWriterApi.Client.Import.Word
             if (string.IsNullOrEmpty(pathToDocxFile)) throw new ArgumentNullException(nameof(pathToDocxFile));
             if (!File.Exists(pathToDocxFile)) throw new FileNotFoundException($"Docx file \"{pathToDocxFile}\" not found.");
 
-            using (var file = new FileStream(pathToDocxFile, FileMode.Open))
+            using (var file = new FileStream(pathToDocxFile, FileMode.Open, FileAccess.Read))
             {
                 return ImportSermon(pathToDocxFile, file);
             }
@@ -55,11 +55,11 @@ namespace Lorvinix.SermonWriterApi.Client.Import.Word
                     Info = new SermonInfoDto()
                 };
                 var stylesPart = doc.MainDocumentPart.StyleDefinitionsPart;
-                var styles = stylesPart.Styles?.Descendants<Style>()?.ToDictionary(x => x.StyleId, x => x);
+                var styles = stylesPart?.Styles?.Descendants<Style>()?.ToDictionary(x => x.StyleId, x => x);
                 document.Content.Blocks = doc.MainDocumentPart.Document.Body.Descendants<Paragraph>().Select(paragraph =>
                 {
                     var paragraphStyle = paragraph.ParagraphProperties?.ParagraphStyleId?.Val;
-                    var paragraphStyleDefinition = paragraphStyle != null ? styles.GetValueOrDefault(paragraphStyle) : null;
+                    var paragraphStyleDefinition = paragraphStyle != null ? styles?.GetValueOrDefault(paragraphStyle) : null;
                     var paragraphStyleFormattingOptions = GetFormattingOptions(paragraphStyleDefinition);
 
                     return new SermonBlockDto
@@ -70,7 +70,7 @@ namespace Lorvinix.SermonWriterApi.Client.Import.Word
                         {
                             var runProperties = run.RunProperties;
                             var runStyle = runProperties?.RunStyle?.Val;
-                            var runStyleDefinition = runStyle != null ? styles.GetValueOrDefault(runStyle) : null;
+                            var runStyleDefinition = runStyle != null ? styles?.GetValueOrDefault(runStyle) : null;
                             var runStyleFormattingOptions = GetFormattingOptions(runStyleDefinition);
                             // Manual formattings overrule run style overrules paragraph style.
                             var runFormattingOptions = GetFormattingOptions(runProperties);
