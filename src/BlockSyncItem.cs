@@ -13,7 +13,7 @@ namespace Lorvinix.SermonWriterApi.Client
 		public BlockSyncItem(SyncId id, bool isDeleted, long? version, int? epoch, DateTimeOffset modifiedDate,
 			string kind, bool question, bool handout, bool needsSlides, int indent, string content, string style,
 			Passage passage, Clipping clipping, EditablePassage editablePassage, EditableClipping editableClipping,
-			long rank, IEnumerable<SlideGroupInfo> slideGroups, int uIVersion, string serializedSyncTraits)
+			long rank, IEnumerable<SlideGroupInfo> slideGroups, int uiVersion, string serializedSyncTraits)
 			: base(id, isDeleted, version, epoch, modifiedDate, serializedSyncTraits)
 		{
 			Kind = kind;
@@ -29,7 +29,7 @@ namespace Lorvinix.SermonWriterApi.Client
 			EditableClipping = editableClipping;
 			Rank = rank;
 			SlideGroups = slideGroups?.ToList().AsReadOnly();
-			UIVersion = uIVersion;
+			UIVersion = uiVersion;
 		}
 
 		public string Kind { get; }

@@ -161,7 +161,7 @@ namespace Lorvinix.SermonWriterApi.Client
 
 		public static void ConvertMediaDataFieldsToRichText(JObject mediaData, JObject extraMediaData)
 		{
-			foreach(var field in ((JToken)extraMediaData["fields"]).EmptyIfNull().Where(x => x.Value<string>("valueType") == "richText"))
+			foreach(var field in extraMediaData["fields"].EmptyIfNull().Where(x => x.Value<string>("valueType") == "richText"))
 			{
 				var matchingField = mediaData.SelectToken(field.Path);
 
@@ -320,7 +320,7 @@ namespace Lorvinix.SermonWriterApi.Client
 					if(apiVersion <= 2 && slideGroup != null)
 					{
 						extraDto.MediaData = new JObject(slideGroup.Media.Data);
-						ConvertMediaFieldsToPlainText(((IEnumerable<JToken>)slideGroup.Media.Data["fields"]).EmptyIfNull());
+						ConvertMediaFieldsToPlainText(slideGroup.Media.Data["fields"].EmptyIfNull());
 					}
 
 					if(apiVersion <= 4)
@@ -492,14 +492,14 @@ namespace Lorvinix.SermonWriterApi.Client
 				return (null, null, null);
 
 			var mapped = exports;
-			ReadOnlyCollection<ExportInfoDto> entries = null;
+			ReadOnlyCollection<ExportInfoDto> proclaims = null;
 			ReadOnlyCollection<ExportInfoDto> locals = null;
 
 			if(apiVersion < SyncContentType.Current.ApiVersion)
 			{
 				if(apiVersion <= 5)
 				{
-					entries = mapped?.Where(x => x.Kind == SermonWriterExportKind.Proclaim).Select(MapExportInfo).ToReadOnlyCollection();
+					proclaims = mapped?.Where(x => x.Kind == SermonWriterExportKind.Proclaim).Select(MapExportInfo).ToReadOnlyCollection();
 					mapped = mapped?.Where(x => x.Kind != SermonWriterExportKind.Proclaim).ToReadOnlyCollection();
 				}
 
@@ -516,7 +516,7 @@ namespace Lorvinix.SermonWriterApi.Client
 
 			var dtoExports = mapped?.Select(MapExportInfo).WhereNotNull().ToReadOnlyCollection();
 
-			return (dtoExports, entries, locals);
+			return (dtoExports, proclaims, locals);
 		}
 
 		private static void ConvertMediaFieldsToPlainText(IEnumerable<JToken> fields)
@@ -1048,7 +1048,7 @@ namespace Lorvinix.SermonWriterApi.Client
 					editableClipping: MapEditableClipping(editableClipping),
 					rank: syncItem.Block.Rank ?? 0,
 					slideGroups: slideGroups?.Select(MapSlideGroup).ToReadOnlyCollection(),
-					uIVersion: syncItem.Block.UIVersion,
+					uiVersion: syncItem.Block.UIVersion,
 					serializedSyncTraits: extra is null ? null : JsonUtility.ToJson(extra));
 			}
 
